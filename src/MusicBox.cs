@@ -125,7 +125,10 @@ public class MusicBox : MonoBehaviour {
 		GUI.Box(new Rect(50, 235, 100, 25), "ADVANCED");
 		tempoSliderValue = GUI.HorizontalSlider(new Rect(50, 275, 100, 50), tempoSliderValue, 60.0F, 300.0F);
 		GUI.Box(new Rect(50, 300, 100, 25), "Tempo");
-		tempo = (int)Mathf.Round(tempoSliderValue); 
+		int newTempo = (int)Mathf.Round(tempoSliderValue);
+		// A tempo change rescales the time since Play, so the beats played so far keep their place.
+		if (newTempo != tempo) { startTime = Time.time - (Time.time - startTime) * tempo / newTempo; }
+		tempo = newTempo;
 		GUI.Box(new Rect(75, 340, 50, 25), tempo.ToString());
 		keySlider = GUI.HorizontalSlider(new Rect(175, 275, 100, 100), keySlider, 0f, 11f);
 		key = (int)Mathf.Round(keySlider);
@@ -133,9 +136,9 @@ public class MusicBox : MonoBehaviour {
 		GUI.Box (new Rect(200, 340, 50, 25), keyName(key));
 		loopLengthSliderValue = GUI.HorizontalSlider(new Rect(300, 275, 100, 50), loopLengthSliderValue, 8.0F, 32.0F);
 		GUI.Box(new Rect(300, 300, 100, 25), "Loop Length");
-		// Recomputed each frame for display. The arrays are only resized when Play is pressed.
-		loopLength = (int)Mathf.Round(loopLengthSliderValue) * fractionMultiplier;
-		GUI.Box(new Rect(325, 340, 50, 25), loopLength.ToString());
+		// Shown each frame from the slider. loopLength, which sizes the arrays, is only set when Play
+		// is pressed.
+		GUI.Box(new Rect(325, 340, 50, 25), ((int)Mathf.Round(loopLengthSliderValue) * fractionMultiplier).ToString());
 		if (GUI.Button(new Rect(50,165,50,50), "Play")){
 			beat = 0;
 			int le = (int)(initialLength*2)%2;

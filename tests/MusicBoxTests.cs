@@ -124,6 +124,8 @@ public class MusicBoxTests {
 	[Fact]
 	public void UpdateMapsLoopEndsAndRepeatsPastTheLastLoop() {
 		Play();
+		// The loop length slider raised after Play leaves the loops laid out at Play.
+		player.Click(399, 300);
 		player.Wait(7.5F);
 		Assert.Equal("beat = 16: Loop 1, beat in loop 16", box.displayText);
 		player.Wait(80.5F);
