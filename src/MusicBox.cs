@@ -96,9 +96,9 @@ public class MusicBox : MonoBehaviour {
 		releaseDelay = 0.04F;
 	}
 	
-	IEnumerator NoteOffEnumerator(float duration, int startNote) {
+	IEnumerator NoteOffEnumerator(float duration, int noteNum) {
 		yield return new WaitForSeconds(duration);
-		StopNote(startNote);
+		StopNote(noteNum);
 	}
 	
 	IEnumerator NoteReleaseEnumerator(float duration, int noteNum) {
