@@ -217,7 +217,7 @@ public class MusicBox : MonoBehaviour {
 			stringToEdit = "4 E 3";
 			// Slot k fires at 60/tempo * k / fractionMultiplier seconds after Play. At 120 bpm and
 			// multiplier 1 that is one slot every 0.5 s.
-			if (((Time.time - startTime) >= (60.0F / (float)tempo * beat / fractionMultiplier))) {
+			if (((Time.time - startTime) >= (60.0F / tempo * beat / fractionMultiplier))) {
 				beat++;
 				int loopCount = beat/loopLength + 1;
 				int loopCounter = beat%loopLength;
@@ -233,7 +233,7 @@ public class MusicBox : MonoBehaviour {
 					{
 					if (noteLengths[n, loopCounter] > 0)	//if there are data in the arrays
 					{
-						float noteDuration = (60.0F/(float)tempo) * noteLengths[n, loopCounter];
+						float noteDuration = (60.0F/tempo) * noteLengths[n, loopCounter];
 						StartNote(noteLocations[n, loopCounter]);
 						StartCoroutine(NoteOffEnumerator(noteDuration, noteLocations[n, loopCounter]));
 						}
