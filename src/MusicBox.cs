@@ -110,7 +110,7 @@ public class MusicBox : MonoBehaviour {
 		GUI.Box(new Rect(50, 10, 350, 25), "Molecular Music Box, by Jane Doe");
 		
 		initialLengthSliderValue = GUI.HorizontalSlider(new Rect(50, 50, 100, 100), initialLengthSliderValue, 0.5f, 16f);
-		startNoteSlider = GUI.HorizontalSlider(new Rect(175, 50, 100, 100), startNoteSlider, 36, 60);
+		startNoteSlider = GUI.HorizontalSlider(new Rect(175, 50, 100, 100), startNoteSlider, bottomNote, 60);
 		secondaryLengthSliderValue = GUI.HorizontalSlider(new Rect(300, 50, 100, 100), secondaryLengthSliderValue, 0.5f, 16f);
 		// Snaps to half beats, e.g. 3.3 becomes 3.5.
 		initialLength = Mathf.Round (initialLengthSliderValue*2)/2;
@@ -202,9 +202,9 @@ public class MusicBox : MonoBehaviour {
 				if (noteLengths[loopCount, loopCounter] > 0)
 				{
 					int x = (displayRight-displayLeft) * loopCounter / loopLength + displayLeft;
-					// Height is scaled between note 36 at the bottom and topNote at the top.
+					// Height is scaled between bottomNote at the bottom and topNote at the top.
 					int y = displayBottom - 
-						(displayBottom-displayTop) * (noteLocations[loopCount, loopCounter] - 36) / (topNote - 36);
+						(displayBottom-displayTop) * (noteLocations[loopCount, loopCounter] - bottomNote) / (topNote - bottomNote);
 					GUI.Box(new Rect(x, y, 40,20), noteLengths[loopCount, loopCounter].ToString());				
 				}
 			}
