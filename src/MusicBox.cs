@@ -141,11 +141,11 @@ public class MusicBox : MonoBehaviour {
 		GUI.Box(new Rect(325, 340, 50, 25), ((int)Mathf.Round(loopLengthSliderValue) * fractionMultiplier).ToString());
 		if (GUI.Button(new Rect(50,165,50,50), "Play")){
 			beat = 0;
-			int le = (int)(initialLength*2)%2;
-			int se = (int)(secondaryLength*2)%2;
+			int initialHalf = (int)(initialLength*2)%2;
+			int secondaryHalf = (int)(secondaryLength*2)%2;
 			// The multiplier is 2 when either length has a half, so every slot is an eighth note.
 			// 14.5 gives (int)29 % 2 = 1, so the multiplier is 2.
-			fractionMultiplier = Mathf.Max(le, se) + 1;
+			fractionMultiplier = Mathf.Max(initialHalf, secondaryHalf) + 1;
 			loopLength = (int)Mathf.Round(loopLengthSliderValue) * fractionMultiplier;
 			Debug.Log("fractionMultiplier = "+fractionMultiplier);
 			// This is the estimated count of loops needed for the scale to reach topNote. With
